@@ -26,32 +26,32 @@ namespace CheckASInst
             MyTimer.Elapsed += (sender, e) =>
             {
                 ServiceController sc = new ServiceController("CheckASinst");
-                Process[] MyProcess = Process.GetProcessesByName("AsInst");
-                Process[] MyProcess1 = Process.GetProcessesByName("AsFacCtrl");
-                Process[] MyProcess2 = Process.GetProcessesByName("SERROR");
+                Process[] AsInstProcesses = Process.GetProcessesByName("AsInst");
+                Process[] AsFacCtrlProcesses = Process.GetProcessesByName("AsFacCtrl");
+                Process[] SerrorProcesses = Process.GetProcessesByName("SERROR");
 
                 using (StreamWriter sw = File.AppendText(path))
                 {
-                    if (MyProcess.Length != 0)
+                    if (AsInstProcesses.Length != 0)
                     {
-                        sw.WriteLine(DateTime.Now.ToString() + " : Found ID_" + MyProcess[0].Id + "," + MyProcess[0].ProcessName + ". Do nothing");
+                        sw.WriteLine(DateTime.Now.ToString() + " : Found ID_" + AsInstProcesses[0].Id + "," + AsInstProcesses[0].ProcessName + ". Do nothing");
                         MyTimer.Stop();
                         MyTimer.Dispose();
                         sw.WriteLine(DateTime.Now.ToString() + ": Stop the service timer." + sc.ServiceName + "_" + sc.Status);
                         sw.WriteLine(DateTime.Now.ToString() + "Service status ==> " + sc.Status);
                     }
-                    else if (MyProcess1.Length != 0)
+                    else if (AsFacCtrlProcesses.Length != 0)
                     {
-                        sw.WriteLine(DateTime.Now.ToString() + " : Found ID_" + MyProcess1[0].Id + "," + MyProcess1[0].ProcessName + ". Do nothing");
+                        sw.WriteLine(DateTime.Now.ToString() + " : Found ID_" + AsFacCtrlProcesses[0].Id + "," + AsFacCtrlProcesses[0].ProcessName + ". Do nothing");
                         MyTimer.Stop();
                         MyTimer.Dispose();
                         sw.WriteLine(DateTime.Now.ToString() + ": Stop the service.");
                         sw.WriteLine(DateTime.Now.ToString() + ": Stop the service timer." + sc.ServiceName + "_" + sc.Status);
                         sw.WriteLine(DateTime.Now.ToString() + "Service status ==> " + sc.Status);
                     }
-                    else if (MyProcess2.Length != 0)
+                    else if (SerrorProcesses.Length != 0)
                     {
-                        sw.WriteLine(DateTime.Now.ToString() + " : Found ID_" + MyProcess2[0].Id + "," + MyProcess2[0].ProcessName + ". found SERROR ,Stop!");
+                        sw.WriteLine(DateTime.Now.ToString() + " : Found ID_" + SerrorProcesses[0].Id + "," + SerrorProcesses[0].ProcessName + ". found SERROR ,Stop!");
                         MyTimer.Stop();
                         MyTimer.Dispose();
                         sw.WriteLine(DateTime.Now.ToString() + ": Stop the service.");
