@@ -61,7 +61,7 @@ namespace CheckASInst
                     else
                     {
                         sw.WriteLine(DateTime.Now.ToString() + ": !!ASInst.exe , AsFaCtrl.exe and SERROR.exe are not found.!!," + sc.Status);
-                        System.Diagnostics.Process.Start("shutdown", "-r -t 10");
+                        Process.Start("shutdown", "-r -t 10");
                         sw.WriteLine(DateTime.Now.ToString() + ": !!Make system restart after 10 sec!!," + sc.Status);
                     }
                 }
