@@ -8,7 +8,7 @@ namespace CheckASInst
         private System.ComponentModel.IContainer components = null;
 
         /// <summary> 
-        /// 清除任何使用中的資原。
+        /// 清除任何使用中的資源。
         /// </summary>
         /// <param name="disposing">如果應該處置受控資源則為 true，否則為 false。</param>
         protected override void Dispose(bool disposing)
